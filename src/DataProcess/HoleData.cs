@@ -812,7 +812,7 @@ namespace TeklaPlugin
             double tmpZ = width / 2 - R;
             double absX = Math.Abs(Math.Abs(pt.Y) - height / 2);
             double absY = Math.Abs(Math.Abs(pt.Z) - width / 2);
-            double RR = Math.Abs(Math.Sqrt(Math.Abs(Tekla2Solid.Y2PlusZ2MinusR2(Math.Abs(pt.Y) - (height / 2 - R), Math.Abs(pt.Z) - (width / 2 - R))))-R);
+            double RR = Math.Abs(Math.Sqrt(Math.Abs(Tekla2Solid.Y2PlusZ2MinusR2(Math.Abs(pt.Y) - (height / 2 - R), Math.Abs(pt.Z) - (width / 2 - R), 0)))-R);
             if (pt.Y >= tmpY * -1 && pt.Y <= tmpY)
             {
                 if (pt.Z > 0) newPt.Z = width / 2;

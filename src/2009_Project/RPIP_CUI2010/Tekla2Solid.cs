@@ -7,7 +7,6 @@ using ErrorCode;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures;
 using Tekla.Structures.Model;
-using Tekla.Structures.Model.UI;
 using System.IO;
 using ClrJHCom;
 
