@@ -167,12 +167,9 @@ namespace ClrJHCom
                         foreach (clrJHCut cut in profile.m_cuts)
                         {
                             sw.WriteLine("cut " + cut.m_pos);
-                            if (cut.m_cutPara != null)
-                            {
-                                clrJHCutParaRPip para = cut.m_cutPara;
-                                sw.WriteLine("bevel " + Text(para.m_bevel, para.m_bevelType, para.m_flag1 ? 1 : 0, para.m_flag2 ? 1 : 0, para.m_value));
-                                sw.WriteLine("limitB " + Text(cut.m_machine.m_limitB));
-                            }
+                            clrJHCutParaRPip para = cut.m_cutPara;
+                            sw.WriteLine("bevel " + Text(para.m_bevel, para.m_bevelType, para.m_flag1 ? 1 : 0, para.m_flag2 ? 1 : 0, para.m_value));
+                            sw.WriteLine("limitB " + Text(cut.m_machine.m_limitB));
                             foreach (clrJHPoint3DPair pair in cut.m_pairs)
                                 sw.WriteLine("pair " + Text(pair.m_inner.m_x, pair.m_inner.m_y, pair.m_inner.m_z, pair.m_outer.m_x, pair.m_outer.m_y, pair.m_outer.m_z));
                         }
