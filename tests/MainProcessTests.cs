@@ -156,6 +156,10 @@ namespace TeklaPlugin.Tests
             {
                 Directory.SetCurrentDirectory(m_folder);
                 File.WriteAllText("debug.txt", "");
+                PartFile failing = Read("round.part");
+                failing.m_rpipParm.m_yuanDu = 0.01;
+                Assert.Equal((Error.CodePage)1013, Run(failing));
+                Assert.Contains("\n3_after_separater_hole\n", File.ReadAllText(Path.Combine(m_folder, "part.scr")));
                 Assert.Equal(Error.CodePage.OK, Run(Read("round.part")));
                 string trace = File.ReadAllText(Path.Combine(m_folder, "part.scr"));
                 foreach (string layer in new[] { "1_original", "2_remove_skin", "3_after_separater_hole", "4_chouke_inner", "4_chouke_outer", "5_sort_inner",
