@@ -184,16 +184,13 @@ namespace TeklaPlugin
 						Point point = new Point(tv.point.X, tv.point.Y, tv.point.Z);
 						pntArray.Add(point);
 					}
-					double maxXSeg = len;
-				
 					if (pa.ProfileType == "M")
 					{
-						if (GotXLine(pntArray, maxXSeg) > 0 && AllPointsOnRectSurface(pntArray, pa.rect, maxXSeg)) continue;
+						if (GotXLine(pntArray, len) > 0 && AllPointsOnRectSurface(pntArray, pa.rect, len)) continue;
 						PV.Add(pntArray);
 					}
 					else if (pa.ProfileType == "RO")
 					{
-						double OuterRad = TB.Dimension2;
 						if (LongBoxOnSameR(pntArray, len)) continue;
 						PV.Add(pntArray);
 					}
@@ -245,7 +242,6 @@ namespace TeklaPlugin
 				List<List<Point>> OutThis = new List<List<Point>>();
 				OutThis.Clear();
 				OutThis.Add(In[0]);
-				List<Point> pol = In[0];
 				In.RemoveAt(0);
 				while (In.Count > 0)
 				{
@@ -256,16 +252,13 @@ namespace TeklaPlugin
 						{
 							f = true;
 							OutThis.Add(In[i]);
-							List<Point> temp=In[i];
 							In.RemoveAt(i);
 							break;
 						}
 						if (IsConnected(ref OutThis, In[i],MustNextToIt) == -1)
 						{
 							f = true;
-							List<Point> temp = OutThis[0];
 							OutThis.Insert(0,In[i]);
-							List<Point> temp2 = In[i];
 							In.RemoveAt(i);
 							break;
 						}
@@ -326,7 +319,6 @@ namespace TeklaPlugin
 			}
 			//move the nMostPriorPol to the end.
 			List<List<Point>> temp1 = In[nMostPriorPol];
-			List<List<Point>> temp2 = In[nMostPriorPol];
 			In.RemoveAt(nMostPriorPol);
 			In.Add(temp1);
 			if (!FromRightToLeft)
@@ -346,7 +338,6 @@ namespace TeklaPlugin
 		{
 			if (inputLoop.Count == 0)
 				return 0;
-			uint segsIndex = 0;
 			bool bLastIn = false;
 			for (int i = 0; i < inputLoop.Count; ++i)
 			{
@@ -399,7 +390,7 @@ namespace TeklaPlugin
 					}
 				}
 			}
-			return segsIndex;
+			return 0;
 		}
 		public int GetConnectedSegmentsCount(Point pnt2, Point pnt1,ref List<List<Point>> segments)
 		{
@@ -485,47 +476,39 @@ namespace TeklaPlugin
 			{
 				for (int j = 0; j < inVector.Count; ++j)
 				{
-					List<Point> pp = new List<Point>();
-					pp = inVector[j];
+					List<Point> pp = inVector[j];
 					Write(ref m_streamWriter, "4_chouke_inner", ref pp, j + 1);
 				}
 				for (int j = 0; j < outVector.Count; ++j)
 				{
-					List<Point> pp = new List<Point>();
-					pp = outVector[j];
+					List<Point> pp = outVector[j];
 					Write(ref m_streamWriter, "4_chouke_outer", ref pp, j + 1);
 				}
 			}
-			int itemCountIn = inVector.Count();
-			List<Point> seedInner = new List<Point>();
 			int index = GetSeedIndex(ref inVector);
-			seedInner = inVector[index];
+			List<Point> seedInner = inVector[index];
 			inVector.RemoveAt(index);
 			List<List<Point>> resInner = new List<List<Point>>();
 			List<bool> dirsInner = new List<bool>();
-			bool r1 = JHCOM_FindLoopsFromCurve(ref seedInner, ref inVector, ref resInner, ref dirsInner);
-			int itemCountout = outVector.Count();
-			List<Point> seedOut = new List<Point>();
+			JHCOM_FindLoopsFromCurve(ref seedInner, ref inVector, ref resInner, ref dirsInner);
 			index = GetSeedIndex(ref outVector);
-			seedOut = outVector[index];
+			List<Point> seedOut = outVector[index];
 			outVector.RemoveAt(index);
 			List<List<Point>> resouter = new List<List<Point>>();
 			List<bool> dirsOut = new List<bool>();
-			bool r2 = JHCOM_FindLoopsFromCurve(ref seedOut, ref outVector, ref resouter, ref dirsOut);
+			JHCOM_FindLoopsFromCurve(ref seedOut, ref outVector, ref resouter, ref dirsOut);
 			///set resault key point 
 			if (File.Exists("debug.txt"))
 			{
 				for (int j = 0; j < resInner.Count;++j )
 				{
-					List<Point> pp = new List<Point>();
-					pp = resInner[j];
+					List<Point> pp = resInner[j];
 					Write(ref m_streamWriter, "5_sort_inner", ref pp, j+1);
 				}
 
 				for (int j = 0; j < resouter.Count;++j )
 				{
-					List<Point> pp = new List<Point>();
-					pp = resouter[j];
+					List<Point> pp = resouter[j];
 					Write(ref m_streamWriter, "5_sort_outer", ref pp, j + 1);
 				}
 			}
@@ -599,7 +582,6 @@ namespace TeklaPlugin
 		{
 			ErrorCode.Error.CodePage iRes = 0;
 			List<List<List<Point>>> Connected_points_vector_vector = new List<List<List<Point>>>();
-			List<TeklaFace> tFaceVec = TB.faceVec;
 			double beamOuterDiameter = 0;
 			double beamOuterThickness = 0;
 			string NewType = "";
@@ -627,8 +609,7 @@ namespace TeklaPlugin
 			{
 				for (int j = 0; j < onrPolVec.Count; ++j)
 				{
-					List<Point> pp = new List<Point>();
-					pp = onrPolVec[j];
+					List<Point> pp = onrPolVec[j];
 					Write(ref m_streamWriter, "2_remove_skin", ref pp, j + 1);
 				}
 			}
@@ -637,10 +618,6 @@ namespace TeklaPlugin
 				return (ErrorCode.Error.CodePage)1007;
 			/////seperate holes
 			int sHoles = SeperateHoles(onrPolVec, ref Connected_points_vector_vector, false);
-			for (int i = 0; i < Connected_points_vector_vector.Count; ++i)
-			{
-				List<List<Point>> tempp = Connected_points_vector_vector[i];
-			}
 			
 			if (sHoles < 2)
 				return (ErrorCode.Error.CodePage)1008;
@@ -648,8 +625,6 @@ namespace TeklaPlugin
 			List<List<List<Point>>> connectLoops = SortPolVecByX(Connected_points_vector_vector, false);
 			//////seg to solid data
 			List<HoleData> holes = new List<HoleData>();
-			double criticalJoinTol = 0;
-			bool bHasCritaicalJoin = false;
 			for (int i = 0; i < connectLoops.Count; ++i)
 			{
 				HoleData hData = new HoleData();
@@ -672,8 +647,7 @@ namespace TeklaPlugin
 					{
 						for (int j = 0; j < connectLoops[i].Count; ++j)
 						{
-							List<Point> toBeWrite = new List<Point>();
-							toBeWrite = connectLoops[i][j];
+							List<Point> toBeWrite = connectLoops[i][j];
 							Write(ref m_streamWriter, "3_after_separater_hole", ref toBeWrite, j + 1);
 						}
 					}
@@ -686,8 +660,7 @@ namespace TeklaPlugin
 					{
 						for (int j = 0; j < connectLoops[i].Count; ++j)
 						{
-							List<Point> toBeWrite = new List<Point>();
-							toBeWrite = connectLoops[i][j];
+							List<Point> toBeWrite = connectLoops[i][j];
 							Write(ref m_streamWriter, "3_after_separater_hole", ref toBeWrite, j + 1);
 						}
 					}
@@ -698,7 +671,7 @@ namespace TeklaPlugin
 					return (ErrorCode.Error.CodePage)1013;
 				holes.Add(hData);
 			}
-			if (bHasCritaicalJoin || holes.Count < 2)
+			if (holes.Count < 2)
 				return (ErrorCode.Error.CodePage)1009; 
 			/////sample to points
 			for (int i = 0; i < holes.Count; ++i)
@@ -802,7 +775,7 @@ namespace TeklaPlugin
 					pointPair.SetOuterPnt(outer);
 					cut.Add(pointPair);
 				}
-				cut.SetPos((int)HoleVec[j].Side);
+				cut.SetPos(HoleVec[j].Side);
 				cut.AddBevel(cutPara, solidRPip, machine);
 				profile.Add(cut);
 				solidRPip.Add(profile);
@@ -847,7 +820,7 @@ namespace TeklaPlugin
 					pointPair.SetOuterPnt(outer);
 					cut.Add(pointPair);
 				}
-				cut.SetPos((int)HoleVec[j].Side);
+				cut.SetPos(HoleVec[j].Side);
 				cut.AddBevel(cutPara, solidRectPip, machine);
 				profile.Add(cut);
 				solidRectPip.Add(profile);
@@ -903,11 +876,8 @@ namespace TeklaPlugin
 		}
 		public int JHCOM_FindNextCurve(ref Point prePnt, Point seedPnt, ref List<List<Point>> segments, ref Point nextPoint, ref bool isReverse, Point firstStartPnt)
 		{
-			Point pre = new Point();
-			pre = prePnt;
+			Point pre = prePnt;
 			prePnt = seedPnt;
-			Point seed = new Point();
-			seed = seedPnt;
 			List<int> allOkSegIndexs = new List<int>();
 			List<bool> allOkSegReverss = new List<bool>();
 			for (int i = 0; i < segments.Count; ++i)
@@ -935,7 +905,7 @@ namespace TeklaPlugin
 			{
 				return allOkSegIndexs[0];
 			}
-			int insertPos = GetNextIndex(pre, seed, ref allOkSegIndexs, ref allOkSegReverss, ref segments, ref isReverse, firstStartPnt);
+			int insertPos = GetNextIndex(pre, seedPnt, ref allOkSegIndexs, ref allOkSegReverss, ref segments, ref isReverse, firstStartPnt);
 			if (insertPos == -1)
 				insertPos = allOkSegIndexs[0];
 			allOkSegIndexs.Sort();
@@ -959,12 +929,9 @@ namespace TeklaPlugin
 		{
 			Point pnt0 = curve[0];
 			Point pnt1 = curve[1];
-			Point prePnt = new Point();
-			prePnt = pnt0;
-			Point nextPoint = new Point();
-			nextPoint = curve[1];
-			Point firstStartPnt = new Point();
-			firstStartPnt = pnt0;
+			Point prePnt = pnt0;
+			Point nextPoint = curve[1];
+			Point firstStartPnt = pnt0;
 			bool reverseFirst = false;
 			loopCurves.Add(curve);
 			dirs.Add(true);
@@ -998,8 +965,7 @@ namespace TeklaPlugin
 					dirs.Add(!reverse);
 					if (reverse)
 					{
-						Point tempPnt = new Point();
-						tempPnt = allCurve[pShape][0];
+						Point tempPnt = allCurve[pShape][0];
 						allCurve[pShape][0] = allCurve[pShape][1];
 						allCurve[pShape][1] = tempPnt;
 					}
@@ -1010,8 +976,7 @@ namespace TeklaPlugin
 					dirs.Insert(0, reverse);
 					if (reverse)
 					{
-						Point tempPnt = new Point();
-						tempPnt = allCurve[pShape][0];
+						Point tempPnt = allCurve[pShape][0];
 						allCurve[pShape][0] = allCurve[pShape][1];
 						allCurve[pShape][1] = tempPnt;
 					}
@@ -1105,7 +1070,6 @@ namespace TeklaPlugin
 		{
 			if (inputLoop.Count == 0)
 				return 0;
-			uint segsIndex = 0;
 			bool bLastIn = false;
 			for (int i = 0; i < inputLoop.Count; ++i)
 			{
@@ -1154,7 +1118,7 @@ namespace TeklaPlugin
 					}
 				}
 			}
-			return segsIndex;
+			return 0;
 		}
 		public ErrorCode.Error.CodePage get_in_out_pair_segments_rect(List<List<Point>> inValue, ref KeyValuePair<List<Point>, List<Point>> outValue,   RectPipPara rectParaOut, int Side)
 		{
@@ -1174,50 +1138,42 @@ namespace TeklaPlugin
 			{
 				for (int j = 0; j < inVector.Count; ++j)
 				{
-					List<Point> pp = new List<Point>();
-					pp = inVector[j];
+					List<Point> pp = inVector[j];
 					Write(ref m_streamWriter, "4_chouke_inner", ref pp, j + 1);
 				}
 				for (int j = 0; j < outVector.Count; ++j)
 				{
-					List<Point> pp = new List<Point>();
-					pp = outVector[j];
+					List<Point> pp = outVector[j];
 					Write(ref m_streamWriter, "4_chouke_outer", ref pp, j + 1);
 				}
 			}
 			if (inVector.Count < 3) return (ErrorCode.Error.CodePage)1010;
 			if (outVector.Count < 3) return (ErrorCode.Error.CodePage)1011;
-			int itemCountIn = inVector.Count();
-			List<Point> seedInner = new List<Point>();
 			int index = GetSeedIndex(ref inVector);
-			seedInner = inVector[index];
+			List<Point> seedInner = inVector[index];
 			inVector.RemoveAt(index);
 			List<List<Point>> resInner = new List<List<Point>>();
 			List<bool> dirsInner = new List<bool>();
 			
-			bool r1 = JHCOM_FindLoopsFromCurve(ref seedInner, ref inVector, ref resInner, ref dirsInner);
-			int itemCountout = outVector.Count();
-			List<Point> seedOut = new List<Point>();
+			JHCOM_FindLoopsFromCurve(ref seedInner, ref inVector, ref resInner, ref dirsInner);
 			index = GetSeedIndex(ref outVector);
-			seedOut = outVector[index];
+			List<Point> seedOut = outVector[index];
 			outVector.RemoveAt(index);
 			List<List<Point>> resouter = new List<List<Point>>();
 			List<bool> dirsOut = new List<bool>();
 			
-			bool r2 = JHCOM_FindLoopsFromCurve(ref seedOut, ref outVector, ref resouter, ref dirsOut);
+			JHCOM_FindLoopsFromCurve(ref seedOut, ref outVector, ref resouter, ref dirsOut);
 			if (File.Exists("debug.txt"))
 			{
 				for (int j = 0; j < resInner.Count; ++j)
 				{
-					List<Point> pp = new List<Point>();
-					pp = resInner[j];
+					List<Point> pp = resInner[j];
 					Write(ref m_streamWriter, "5_sort_inner", ref pp, j + 1);
 				}
 
 				for (int j = 0; j < resouter.Count; ++j)
 				{
-					List<Point> pp = new List<Point>();
-					pp = resouter[j];
+					List<Point> pp = resouter[j];
 					Write(ref m_streamWriter, "5_sort_outer", ref pp, j + 1);
 				}
 			}
@@ -1315,7 +1271,6 @@ namespace TeklaPlugin
 
 		public static Point ProjectPointToRect(ref Point pnt, RectPipPara pa)
 		{
-			Point result = new Point();
 			Point orig = new Point(pnt.X,pnt.Y,pnt.Z);
 			Point proj = new Point(pnt.X,pnt.Y,pnt.Z);
 			//judge pipe profile
@@ -1326,9 +1281,6 @@ namespace TeklaPlugin
 			double R1 = R - PT;
 			double hei = height / 2 - R; 
 			double wid = width / 2 - R;
-			double absY = Math.Abs(Math.Abs(orig.Y)-height/2);   
-			double absZ = Math.Abs(Math.Abs(orig.Z) - width/2);
-			double resRound = Math.Abs(Math.Sqrt(Math.Abs(Y2PlusZ2MinusR2(Math.Abs(orig.Y)-(height/2 - R), Math.Abs(orig.Z)-(width/2-R), 0))) - R  );
 			//point on rect surface, proj to inner
 			if (orig.Y >= -hei && orig.Y <= hei)
 			{
@@ -1372,11 +1324,7 @@ namespace TeklaPlugin
 					proj.Z = wid + R1 * Math.Cos(angInRad);
 				}
 			}
-			result.X = proj.X;
-			result.Y = proj.Y;
-			result.Z = proj.Z;
-			
-			return result;
+			return proj;
 		}
 		public void GetConnectedPol(int index, ref List<List<Point>> input, ref List<List<Point>> connect_polvec)
 		{
