@@ -196,7 +196,7 @@ namespace TeklaPlugin
 					}
 				}
 			}
-			return 0;
+			return ErrorCode.Error.CodePage.OK;
 		}
 		public bool GetPointInPOL(Point pt, List<Point> pol, double Tol = 0.1)
 		{
@@ -549,7 +549,7 @@ namespace TeklaPlugin
 				Write(ref m_streamWriter, "6_sort_key_point_outer", ref loopOut, 1);
 				Write(ref m_streamWriter, "6_sort_key_point_inner", ref loopIn, 1);
 			}
-			return 0;
+			return ErrorCode.Error.CodePage.OK;
 		}
 		public ErrorCode.Error.CodePage load_beam_info(ref TeklaBeam TB, ref double D, ref double T
 			, ref ProfileAttributes pa,ref string NewType)
@@ -576,18 +576,18 @@ namespace TeklaPlugin
 				if(pa.rect.rounding_radius == 0)
 					pa.rect.rounding_radius = 2 * T;
 			}
-			return 0;
+			return ErrorCode.Error.CodePage.OK;
 		}
 		public ErrorCode.Error.CodePage wbArxProject1_Tekla2PIP(ref TeklaBeam TB, CRPipUIParm inputInfo,CMachineParm machineParm)
 		{
-			ErrorCode.Error.CodePage iRes = 0;
+			ErrorCode.Error.CodePage iRes = ErrorCode.Error.CodePage.OK;
 			List<List<List<Point>>> Connected_points_vector_vector = new List<List<List<Point>>>();
 			double beamOuterDiameter = 0;
 			double beamOuterThickness = 0;
 			string NewType = "";
 			ProfileAttributes pa = new ProfileAttributes();
 			iRes = load_beam_info(ref TB, ref beamOuterDiameter, ref beamOuterThickness, ref pa, ref NewType);
-			if (iRes != 0) return  iRes;
+			if (iRes != ErrorCode.Error.CodePage.OK) return  iRes;
 			if (File.Exists("debug.txt"))
 			{
 				for (int listIndex = 0; listIndex < TB.faceVec.Count; ++listIndex)
@@ -603,7 +603,7 @@ namespace TeklaPlugin
 
 			List<List<Point>> onrPolVec = new List<List<Point>>();
 			iRes = get_pv_from_TB(ref TB, ref onrPolVec, TB.ProfileAttributes, maxsegLenth);
-			if (iRes != 0) return iRes;
+			if (iRes != ErrorCode.Error.CodePage.OK) return iRes;
 
 			if (File.Exists("debug.txt"))
 			{
@@ -720,7 +720,7 @@ namespace TeklaPlugin
 					iRes = HoleVecToSolidFileRPip(ref holes, ref TB, TB.Dimension1 / 2.0, TB.Dimension2, SolidFileName, machineParm);
 				else if(NewType=="M")
 					iRes =HoleVecToSolidFileRectPip(ref holes, ref TB, pa.rect, SolidFileName, machineParm);
-				if (iRes != 0)
+				if (iRes != ErrorCode.Error.CodePage.OK)
 				{
 					return iRes;
 				}
@@ -736,7 +736,7 @@ namespace TeklaPlugin
 				m_streamWriter.Close();
 				m_fileStream.Close();
 			}
-			return 0;
+			return ErrorCode.Error.CodePage.OK;
 		}
 		public ErrorCode.Error.CodePage HoleVecToSolidFileRPip(ref List<HoleData> HoleVec,ref TeklaBeam teklaBeam,double r, double thickness, string fileName, CMachineParm machineParm)
 		{
@@ -1215,7 +1215,7 @@ namespace TeklaPlugin
 				Write(ref m_streamWriter, "6_sort_key_point_outer", ref loopOut, 1);
 				Write(ref m_streamWriter, "6_sort_key_point_inner", ref loopIn, 1);
 			}
-			return 0;
+			return ErrorCode.Error.CodePage.OK;
 		}
 #endregion
 
