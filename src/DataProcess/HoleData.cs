@@ -463,12 +463,9 @@ namespace TeklaPlugin
                 one = pnts.Count / 5;
                 two = 2 * pnts.Count / 5;
             }
-            Point p0 = new Point();
-            Point p1 = new Point();
-            Point p2 = new Point();
-            p0 = pnts[s];
-            p1 = pnts[one];
-            p2 = pnts[two];
+            Point p0 = pnts[s];
+            Point p1 = pnts[one];
+            Point p2 = pnts[two];
             Vector vec1 = new Vector(p1.X - p0.X, p1.Y - p0.Y, p1.Z - p0.Z);
             Vector vec2 = new Vector(p2.X - p1.X, p2.Y - p1.Y, p2.Z - p1.Z);
             Vector crossVec = vec1.Cross(vec2);
@@ -493,12 +490,9 @@ namespace TeklaPlugin
                 one = pnts.Count / 5;
                 two = 2 * pnts.Count / 5;
             }
-            Point p0 = new Point();
-            Point p1 = new Point();
-            Point p2 = new Point();
-            p0 = pnts[s];
-            p1 = pnts[one];
-            p2 = pnts[two];
+            Point p0 = pnts[s];
+            Point p1 = pnts[one];
+            Point p2 = pnts[two];
             Vector vec1 = new Vector(p1.X - p0.X, p1.Y - p0.Y, p1.Z - p0.Z);
             Vector vec2 = new Vector(p2.X - p1.X, p2.Y - p1.Y, p2.Z - p1.Z);
             Vector crossVec = vec1.Cross(vec2);
@@ -599,9 +593,6 @@ namespace TeklaPlugin
             List<Point> ptsInnerInverted = new List<Point>();
             List<Point> ptsOuterInverted = new List<Point>();
 
-            int closedInnerindex = -1;
-
-
             if (pipeProfileType == "RO")
             {
             
@@ -643,7 +634,6 @@ namespace TeklaPlugin
                         }
                     }
                  
-                    closedInnerindex = closedIndex;
                     ptsInnerInverted.Add(m_sampleInnerPnts[i]);
                     ptsOuterInverted.Add(m_sampleOuterPnts[closedIndex]);
                 }
@@ -741,7 +731,6 @@ namespace TeklaPlugin
                         }
                     }
                     
-                    closedInnerindex = closedIndex;
                     ptsOuterInverted.Add(m_sampleOuterPnts[i]);
                     ptsInnerInverted.Add(m_sampleInnerPnts[closedIndex]);
 
@@ -802,17 +791,13 @@ namespace TeklaPlugin
 
         public Point ForcePointToRect(Point pt, RectPipPara m_RP)
         {
-            Point newPt = new Point();
-            newPt = pt;
+            Point newPt = pt;
             double height = m_RP.height;
             double width = m_RP.width;
             double R = m_RP.rounding_radius;
 
             double tmpY = height / 2 - R;
             double tmpZ = width / 2 - R;
-            double absX = Math.Abs(Math.Abs(pt.Y) - height / 2);
-            double absY = Math.Abs(Math.Abs(pt.Z) - width / 2);
-            double RR = Math.Abs(Math.Sqrt(Math.Abs(Tekla2Solid.Y2PlusZ2MinusR2(Math.Abs(pt.Y) - (height / 2 - R), Math.Abs(pt.Z) - (width / 2 - R), 0)))-R);
             if (pt.Y >= tmpY * -1 && pt.Y <= tmpY)
             {
                 if (pt.Z > 0) newPt.Z = width / 2;
