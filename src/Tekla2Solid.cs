@@ -590,13 +590,13 @@ namespace TeklaPlugin
 			if (iRes != ErrorCode.Error.CodePage.OK) return  iRes;
 			if (File.Exists("debug.txt"))
 			{
-				for (int listIndex = 0; listIndex < TB.faceVec.Count; ++listIndex)
+				for (int faceIndex = 0; faceIndex < TB.faceVec.Count; ++faceIndex)
 				{
 					List<Point> pp = new List<Point>();
-					for (int faceIndex = 0; faceIndex < TB.faceVec[listIndex].loopVec.Count; ++faceIndex)
-						for (int vertIndex = 0; vertIndex < TB.faceVec[listIndex].loopVec[faceIndex].vertexVec.Count; ++vertIndex)
-							pp.Add(TB.faceVec[listIndex].loopVec[faceIndex].vertexVec[vertIndex].point);
-					Write(ref m_streamWriter, "1_original", ref pp, listIndex + 1);
+					for (int loopIndex = 0; loopIndex < TB.faceVec[faceIndex].loopVec.Count; ++loopIndex)
+						for (int vertIndex = 0; vertIndex < TB.faceVec[faceIndex].loopVec[loopIndex].vertexVec.Count; ++vertIndex)
+							pp.Add(TB.faceVec[faceIndex].loopVec[loopIndex].vertexVec[vertIndex].point);
+					Write(ref m_streamWriter, "1_original", ref pp, faceIndex + 1);
 				}
 			}
 			double maxsegLenth = m_rpipParm.m_maxSlot;

@@ -331,20 +331,20 @@ namespace TeklaPlugin
                 m_sampleOuterSplitFlags.Add(0);
                 for (int p = 0; p < loopOuterList.Count; p++)
                 {
-                    Teigha.Geometry.Point3dCollection inputPointsInner = new Teigha.Geometry.Point3dCollection();
+                    Teigha.Geometry.Point3dCollection inputPointsOuter = new Teigha.Geometry.Point3dCollection();
                     for (int j = 0; j < loopOuterList[p].Count; j++)
                     {
                         Teigha.Geometry.Point3d temp = new Teigha.Geometry.Point3d(loopOuterList[p][j].X, loopOuterList[p][j].Y, loopOuterList[p][j].Z);
-                        inputPointsInner.Add(temp);
+                        inputPointsOuter.Add(temp);
                     }
-                    Teigha.DatabaseServices.Spline pSpline = new Teigha.DatabaseServices.Spline(inputPointsInner, 4, 0);
-                    double lenInner = pSpline.GetDistanceAtParameter(pSpline.EndParam);
-                    int groupNumInner = (int)(lenInner / outerSeg) + 1;
-                    for (int i = 0; i < groupNumInner; i++)
+                    Teigha.DatabaseServices.Spline pSpline = new Teigha.DatabaseServices.Spline(inputPointsOuter, 4, 0);
+                    double lenOuter = pSpline.GetDistanceAtParameter(pSpline.EndParam);
+                    int groupNumOuter = (int)(lenOuter / outerSeg) + 1;
+                    for (int i = 0; i < groupNumOuter; i++)
                     {
-                        double disInner = lenInner / groupNumInner * i;
-                        Teigha.Geometry.Point3d targetInner = pSpline.GetPointAtDist(disInner);
-                        m_sampleOuterPnts.Add(new Point(targetInner.X, targetInner.Y, targetInner.Z));
+                        double disOuter = lenOuter / groupNumOuter * i;
+                        Teigha.Geometry.Point3d targetOuter = pSpline.GetPointAtDist(disOuter);
+                        m_sampleOuterPnts.Add(new Point(targetOuter.X, targetOuter.Y, targetOuter.Z));
                     }
                     m_sampleOuterSplitFlags.Add(m_sampleOuterPnts.Count);
                 }
@@ -355,13 +355,13 @@ namespace TeklaPlugin
         public static int GetOneClosedPnt(ref List<Point> pnts, Point pnt)
         {
             int index = 0;
-            double maxDis = Distance.PointToPoint(pnt, pnts[0]);
+            double minDis = Distance.PointToPoint(pnt, pnts[0]);
             for (int i = 1; i < pnts.Count; i++)
             {
                 double dis = Distance.PointToPoint(pnt, pnts[i]);
-                if (dis < maxDis)
+                if (dis < minDis)
                 {
-                    maxDis = dis;
+                    minDis = dis;
                     index = i;
                 }
             }
@@ -372,16 +372,16 @@ namespace TeklaPlugin
         public static int GetOneSameZPnt(ref List<Point> pnts, Point pnt)
         {
             int index = 0;
-            double maxDis = double.MaxValue;
+            double minDis = double.MaxValue;
             for (int i = 0; i < pnts.Count; i++)
             {
                 if (pnt.Y * pnts[i].Y > 0)
                 {
                     double dis = Math.Abs(pnt.Z - pnts[i].Z);
-                    if (dis < maxDis)
+                    if (dis < minDis)
                     {
                         index = i;
-                        maxDis = dis;
+                        minDis = dis;
                     }
                 }
             }
@@ -506,16 +506,16 @@ namespace TeklaPlugin
         public static int GetOneSameYPnt(ref List<Point> pnts, Point pnt)
         {
             int index = 0;
-            double maxDis = double.MaxValue;
+            double minDis = double.MaxValue;
             for (int i = 0; i < pnts.Count; i++)
             {
                 if (pnt.Z * pnts[i].Z > 0)
                 {
                     double dis = Math.Abs(pnt.Y - pnts[i].Y);
-                    if (dis < maxDis)
+                    if (dis < minDis)
                     {
                         index = i;
-                        maxDis = dis;
+                        minDis = dis;
                     }
                 }
             }
@@ -527,14 +527,14 @@ namespace TeklaPlugin
         {
             int index = 0;
             double refAngle = Tekla2Solid.GetAngle(pnt.Y, pnt.Z);
-            double maxAngle = 360;
+            double minAngle = 360;
             for (int i = 0; i < pnts.Count; i++)
             {
                 double tmpAngle = Tekla2Solid.GetAngle(pnts[i].Y, pnts[i].Z);
                 double dis = Math.Abs(refAngle - tmpAngle);
-                if (dis < maxAngle)
+                if (dis < minAngle)
                 {
-                    maxAngle = dis;
+                    minAngle = dis;
                     index = i;
                 }
             }
@@ -545,7 +545,7 @@ namespace TeklaPlugin
         {
             int index = 0;
             double refAngle = Tekla2Solid.GetAngleRect(pnt, paraOut);
-            double maxAngle = 360;
+            double minAngle = 360;
             for (int i = 0; i < pnts.Count; i++)
             {
                 if (Tekla2Solid.PointOnRectNoR(pnts[i], paraOut.GetParaIn(), 0.1))
@@ -556,9 +556,9 @@ namespace TeklaPlugin
                 {
                     double tmpAngle = Tekla2Solid.GetAngleRect(pnts[i], paraOut);
                     double dis = Math.Abs(refAngle - tmpAngle);
-                    if (dis < maxAngle)
+                    if (dis < minAngle)
                     {
-                        maxAngle = dis;
+                        minAngle = dis;
                         index = i;
                     }
                 }
@@ -647,8 +647,8 @@ namespace TeklaPlugin
                         SetPOLStart(ref ptsInnerInverted, startIndex);
                         SetPOLStart(ref ptsOuterInverted, startIndex);
                     }
-                    bool isCOL = IsSideHoleCCW(ref ptsInnerInverted, Side);
-                    if (!isCOL)
+                    bool isCCW = IsSideHoleCCW(ref ptsInnerInverted, Side);
+                    if (!isCCW)
                     {
                         ptsInnerInverted.Reverse();
                         ptsOuterInverted.Reverse();
@@ -663,8 +663,8 @@ namespace TeklaPlugin
                         SetPOLStart(ref ptsInnerInverted, startIndex);
                         SetPOLStart(ref ptsOuterInverted, startIndex);
                     }
-                    bool isCOL = IsSideHoleCCW(ref ptsInnerInverted, Side);
-                    if (!isCOL)
+                    bool isCCW = IsSideHoleCCW(ref ptsInnerInverted, Side);
+                    if (!isCCW)
                     {
                         ptsInnerInverted.Reverse();
                         ptsOuterInverted.Reverse();
@@ -673,8 +673,8 @@ namespace TeklaPlugin
 
                 else
                 {
-                    bool isCOL = IsMidHoleCCW(ref ptsInnerInverted);
-                    if (!isCOL)
+                    bool isCCW = IsMidHoleCCW(ref ptsInnerInverted);
+                    if (!isCCW)
                     {
                         ptsInnerInverted.Reverse();
                         ptsOuterInverted.Reverse();
@@ -745,8 +745,8 @@ namespace TeklaPlugin
                         SetPOLStart(ref ptsOuterInverted, startIndex);
                         SetPOLStart(ref ptsInnerInverted, startIndex);
                     }
-                    bool isCOL = IsSideHoleCCW(ref ptsOuterInverted, Side);
-                    if (!isCOL)
+                    bool isCCW = IsSideHoleCCW(ref ptsOuterInverted, Side);
+                    if (!isCCW)
                     {
                         ptsOuterInverted.Reverse();
                         ptsInnerInverted.Reverse();
@@ -762,8 +762,8 @@ namespace TeklaPlugin
                         SetPOLStart(ref ptsOuterInverted, startIndex);
                         SetPOLStart(ref ptsInnerInverted, startIndex);
                     }
-                    bool isCOL = IsSideHoleCCW(ref ptsOuterInverted, Side);
-                    if (!isCOL)
+                    bool isCCW = IsSideHoleCCW(ref ptsOuterInverted, Side);
+                    if (!isCCW)
                     {
                         ptsOuterInverted.Reverse();
                         ptsInnerInverted.Reverse();
@@ -772,8 +772,8 @@ namespace TeklaPlugin
                 }
                 else
                 {
-                    bool isCOL = IsMidHoleCCW(ref ptsOuterInverted);
-                    if (!isCOL)
+                    bool isCCW = IsMidHoleCCW(ref ptsOuterInverted);
+                    if (!isCCW)
                     {
                         ptsOuterInverted.Reverse();
                         ptsInnerInverted.Reverse();
@@ -789,12 +789,12 @@ namespace TeklaPlugin
 
         }
 
-        public Point ForcePointToRect(Point pt, RectPipPara m_RP)
+        public Point ForcePointToRect(Point pt, RectPipPara rectPara)
         {
             Point newPt = pt;
-            double height = m_RP.height;
-            double width = m_RP.width;
-            double R = m_RP.rounding_radius;
+            double height = rectPara.height;
+            double width = rectPara.width;
+            double R = rectPara.rounding_radius;
 
             double tmpY = height / 2 - R;
             double tmpZ = width / 2 - R;
@@ -846,16 +846,16 @@ namespace TeklaPlugin
                 return GetOneClosedPnt(ref pnts, pnt);
             int index = -1;
             int ss = suggestIndex - searchScope;
-            double maxDis = double.MaxValue;
+            double minDis = double.MaxValue;
             for (int i = 0; i < searchScope*2; i++)
             {
                 ss = suggestIndex - searchScope + i;
                 if (ss > count - 1) ss -= count;
                 if (ss < 0) ss = count + ss;
                 double dis = Distance.PointToPoint(pnt, pnts[ss]);
-                if (dis < maxDis)
+                if (dis < minDis)
                 {
-                    maxDis = dis;
+                    minDis = dis;
                     index = ss;
                 }
             }
@@ -870,7 +870,7 @@ namespace TeklaPlugin
             int index = -1;         
             double refAngle = Tekla2Solid.GetAngle(pnt.Y, pnt.Z);
                int ss = suggestIndex - searchScope;
-               double maxAngle = 360;
+               double minAngle = 360;
                 for (int i = 0; i < searchScope * 2; i++)
                 {
                     ss = suggestIndex - searchScope + i;
@@ -878,9 +878,9 @@ namespace TeklaPlugin
                     if (ss < 0) ss = count + ss;
                     double tmpAngle = Tekla2Solid.GetAngle(pnts[ss].Y, pnts[ss].Z);
                     double dis = Math.Abs(refAngle - tmpAngle);
-                    if (dis < maxAngle)
+                    if (dis < minAngle)
                     {
-                         maxAngle = dis; 
+                         minAngle = dis; 
                         index = ss;
                     }
                 }
