@@ -578,7 +578,7 @@ namespace TeklaPlugin
 			}
 			return ErrorCode.Error.CodePage.OK;
 		}
-		public ErrorCode.Error.CodePage wbArxProject1_Tekla2PIP(ref TeklaBeam TB, CRPipUIParm inputInfo,CMachineParm machineParm)
+		public ErrorCode.Error.CodePage Tekla2PIP(ref TeklaBeam TB, CRPipUIParm inputInfo,CMachineParm machineParm)
 		{
 			ErrorCode.Error.CodePage iRes = ErrorCode.Error.CodePage.OK;
 			List<List<List<Point>>> Connected_points_vector_vector = new List<List<List<Point>>>();

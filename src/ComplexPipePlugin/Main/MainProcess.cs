@@ -115,7 +115,7 @@ namespace TeklaPlugin
             oneBeam.endpoint = BeamCenterLine[BeamCenterLine.Count - 1] as Tekla.Structures.Geometry3d.Point;
 
             //创建PIP
-            Error.CodePage code = tekla2Solid.wbArxProject1_Tekla2PIP(ref oneBeam, rpipParm, machineParm);
+            Error.CodePage code = tekla2Solid.Tekla2PIP(ref oneBeam, rpipParm, machineParm);
             if (tekla2Solid.m_streamWriter != null)
                 tekla2Solid.m_streamWriter.Close();
             return code;
